@@ -6,7 +6,6 @@
   using EngineCommon;
   using GameChat.ViewModels;
   using GameChat.Views;
-  using ComLight;
   using System.Windows.Markup;
   using Whisper;
   using System.Windows.Threading;

@@ -1,3 +1,4 @@
+using Caliburn.Micro;
 using EngineCommon;
 using EngineCommon.ViewModels;
 using System;

@@ -11,7 +11,7 @@ namespace GameChat.Views {
         /// <summary>
         /// The cast throws if DataContext holds another type; a null DataContext gives null.
         /// </summary>
-        GameChat.ViewModels.CaptureConfigVM viewModel { get => (GameChat.ViewModels.CaptureConfigVM) DataContext; }
+        GameChat.ViewModels.CaptureConfigBase viewModel { get => (GameChat.ViewModels.CaptureConfigBase) DataContext; }
 
         /// <summary>
         /// The same button toggles: when a session exists it stops it, otherwise it starts one and

@@ -42,6 +42,11 @@ namespace GameChat.Views
             viewModel?.actBack();
         }
 
+        private void hotkey_click(object sender, RoutedEventArgs e)
+        {
+            viewModel?.hotkey.capture();
+        }
+
         /// <summary>
         /// The transform is created lazily on first use and kept, so later slider moves only update
         /// its scale.
@@ -69,7 +74,7 @@ namespace GameChat.Views
 
         private void indicatorScale_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            // The slider snaps to whole ticks between -4 and 4, so the cast never overflows.
+            // The slider snaps to whole ticks between -3 and 4, so the cast never overflows.
             setIndicatorScale(checked((int)e.NewValue));
         }
 

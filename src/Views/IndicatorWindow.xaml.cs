@@ -43,9 +43,7 @@ namespace GameChat.Views
             indicator.Show();
 
             Task delay = Task.Delay(512);
-            // The combined task is not awaited, so the check below sees whatever state the
-            // creation task has at that moment.
-            Task.WhenAny(task, delay);
+            await Task.WhenAny(task, delay);
 
             if (task.IsCompleted)
                 return task.Result;
