@@ -46,7 +46,7 @@ namespace GameChat.Tests
             using var picker = new ModelConfigVM(test.key);
             await Assert.ThrowsAsync<FileNotFoundException>(() => picker.load(Path.Combine(Path.GetTempPath(), "missing.bin")));
             Assert.False(picker.task.IsCompleted);
-            Assert.False(new ModelConfigVM(test.key).hasLastModel);
+            Assert.False(picker.hasLastModel);
         }
 
         [Fact]

@@ -6,7 +6,6 @@ namespace ModelDownloader.Tray
     public enum NotifyCommand : uint
     {
         Add = 0,
-        Modify = 1,
         Delete = 2,
     }
 
