@@ -43,6 +43,11 @@ namespace GameChat.ViewModels
 			PropertyChanged?.Invoke( this, pceaChatState );
 		}
 
+		internal void startTimer()
+		{
+			timer.Start();
+		}
+
 		internal void stopTimer()
 		{
 			timer.Stop();

@@ -9,7 +9,7 @@ namespace GameChat.Views
     {
         /// <summary>
         /// The preview indicator gets its own view model so it can animate without a running chat
-        /// session; its timer is stopped on unload.
+        /// session; its timer is stopped on unload and started again on load.
         /// </summary>
         private readonly IndicatorPreviewVM indicatorPreviewVM;
         private ScaleTransform previewTransform;
@@ -22,6 +22,7 @@ namespace GameChat.Views
             indicatorPreviewVM = new IndicatorPreviewVM();
             indicatorPreview.DataContext = indicatorPreviewVM;
             this.DataContextChanged += control_DataContextChanged;
+            this.Loaded += control_Loaded;
             this.Unloaded += control_Unloaded;
         }
 
@@ -101,6 +102,11 @@ namespace GameChat.Views
             }
             textWindow.setTextScale(checked((sbyte)e.NewValue));
             textWindow.showText("Lorem ipsum dolor sit amet, consectetur adipiscing elit, sed do eiusmod tempor incididunt ut labore et dolore magna aliqua. Ut enim ad minim veniam, quis nostrud exercitation ullamco laboris nisi ut aliquip ex ea commodo consequat.");
+        }
+
+        private void control_Loaded(object sender, RoutedEventArgs e)
+        {
+            indicatorPreviewVM.startTimer();
         }
 
         /// <summary>
