@@ -69,7 +69,7 @@
       return s;
     }
 
-    static double fmadd_sd(double a, double b, double c) => a * b + c;
+    static double multiplyAdd(double a, double b, double c) => a * b + c;
 
     static double computePosition(double middle, double monMin, double monMax, double size)
     {
@@ -77,12 +77,12 @@
 
       // Centers the toast over the monitor span, overhanging both edges equally; for a 500-wide
       // span at 0 and a 600-wide toast this gives -50.
-      double fallback() => fmadd_sd(size - monAvailable, -0.5, monMin);
+      double fallback() => multiplyAdd(size - monAvailable, -0.5, monMin);
 
       if (size >= monAvailable) return fallback();
 
       // Centers the toast on the indicator's midpoint: midpoint 400 with size 200 gives 300.
-      var pos = fmadd_sd(size, -0.5, middle);
+      var pos = multiplyAdd(size, -0.5, middle);
       var off = 0;
       if (pos < monMin) off |= 1;
       if (pos + size > monMax) off |= 2;
@@ -99,7 +99,7 @@
     static double computeLeft(in Rect indicator, in Rect monitor, in Size toast)
     {
       return computePosition(
-        fmadd_sd(indicator.Width, 0.5, indicator.Left),
+        multiplyAdd(indicator.Width, 0.5, indicator.Left),
         monitor.Left,
         monitor.Right,
         toast.Width
@@ -109,7 +109,7 @@
     static double computeTop(in Rect indicator, in Rect monitor, in Size toast)
     {
       return computePosition(
-        fmadd_sd(indicator.Height, 0.5, indicator.Top),
+        multiplyAdd(indicator.Height, 0.5, indicator.Top),
         monitor.Top,
         monitor.Bottom,
         toast.Height
