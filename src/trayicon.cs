@@ -19,10 +19,10 @@
       "Right click for context menu";
 
     const int msgTrayIcon = 1025;
-    const int msgRightButtonDown = 517;
+    const int msgRightButtonUp = 517;
     const int msgCommand = 273;
     const ushort idRestore = 1001;
-    const ushort idSingleChat = 1002;
+    const ushort idReturnToConfig = 1002;
     const ushort idQuitApplication = 1003;
 
     public TrayIcon(Window window, iTrayMenuHandler handler)
@@ -52,7 +52,7 @@
       iconHandle.Dispose();
     }
 
-    static ushort af(nint i) => unchecked((ushort)(i & 0xffff));
+    static ushort loword(nint i) => unchecked((ushort)(i & 0xffff));
 
     /// <summary>
     /// Returning null leaves a message unhandled; 0 marks it handled.
@@ -60,7 +60,7 @@
     nint? iWindowMessageHook.windowMessageHook(nint hwnd, int message, nint wParam, nint lParam)
     {
       // The low word of lParam carries the mouse message for the tray callback.
-      if (message == msgTrayIcon && af(lParam) == msgRightButtonDown)
+      if (message == msgTrayIcon && loword(lParam) == msgRightButtonUp)
       {
         WinApi.showMenu(hwnd);
         return 0;
@@ -68,12 +68,12 @@
       if (message == msgCommand)
       {
         // The menu command id is the low word of wParam.
-        switch (af(wParam))
+        switch (loword(wParam))
         {
         case idRestore:
           handler.restoreMouse();
           return 0;
-        case idSingleChat:
+        case idReturnToConfig:
           handler.returnToConfig();
           return 0;
         case idQuitApplication:
