@@ -18,12 +18,12 @@
         "\n" +
       "Right click for context menu";
 
-    const int msgTrayIcon = 1025;
+    internal const int msgTrayIcon = 1025;
     const int msgRightButtonUp = 517;
     const int msgCommand = 273;
-    const ushort idRestore = 1001;
-    const ushort idReturnToConfig = 1002;
-    const ushort idQuitApplication = 1003;
+    internal const ushort idRestore = 1001;
+    internal const ushort idReturnToConfig = 1002;
+    internal const ushort idQuitApplication = 1003;
 
     public TrayIcon(Window window, iTrayMenuHandler handler)
     {

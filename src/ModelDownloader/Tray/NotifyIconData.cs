@@ -50,7 +50,7 @@ namespace ModelDownloader.Tray
         public IntPtr balloonIcon;
 
         /// <summary>
-        /// The icon of that window, whose callback message is 1025.
+        /// The icon of that window, whose callback message is TrayIcon.msgTrayIcon.
         /// </summary>
         public static NotifyIconData CreateDefault(IntPtr handle)
         {
@@ -59,7 +59,7 @@ namespace ModelDownloader.Tray
                 size = (uint)Marshal.SizeOf<NotifyIconData>(),
                 WindowHandle = handle,
                 ValidMembers = IconDataMembers.Message | IconDataMembers.Icon | IconDataMembers.Tip,
-                CallbackMessageId = 1025,
+                CallbackMessageId = GameChat.TrayIcon.msgTrayIcon,
                 StateMask = IconState.Hidden,
             };
         }

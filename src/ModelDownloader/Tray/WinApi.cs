@@ -48,9 +48,9 @@ namespace ModelDownloader.Tray
         public static void showMenu(IntPtr hwnd)
         {
             IntPtr menu = CreatePopupMenu();
-            AppendMenuW(menu, MF_STRING, (UIntPtr)1001, "Restore mouse");
-            AppendMenuW(menu, MF_STRING, (UIntPtr)1002, "Back to settings");
-            AppendMenuW(menu, MF_STRING, (UIntPtr)1003, "Quit");
+            AppendMenuW(menu, MF_STRING, (UIntPtr)GameChat.TrayIcon.idRestore, "Restore mouse");
+            AppendMenuW(menu, MF_STRING, (UIntPtr)GameChat.TrayIcon.idReturnToConfig, "Back to settings");
+            AppendMenuW(menu, MF_STRING, (UIntPtr)GameChat.TrayIcon.idQuitApplication, "Quit");
             GetCursorPos(out POINT cursor);
             // Without this the menu stays open when the user clicks elsewhere.
             SetForegroundWindow(hwnd);
